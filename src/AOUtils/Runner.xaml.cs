@@ -100,7 +100,7 @@ namespace AOUtils
                 // Takes the first dual-wield melee, the first dual-wield ranged and the first
                 // single-hand entry, in context menu order. Later entries of the same kind are
                 // ignored.
-                for (int i = 0; i < primaryWeapon.ContextMenu.Items.Count - 1; i++)
+                for (int i = 0; i < primaryWeapon.ContextMenu.Items.Count; i++)
                 {
                     temp = ((MenuItem)primaryWeapon.ContextMenu.Items[i]).Tag as OptimizedItem;
                     if (!gotMeleePri && temp.IsDualWieldable && (long)temp.WeaponType == 17768479L)
@@ -124,7 +124,7 @@ namespace AOUtils
                 // scan.
                 gotSingleItem = false;
 
-                for (int i = 0; i < secondaryWeapon.ContextMenu.Items.Count - 1; i++)
+                for (int i = 0; i < secondaryWeapon.ContextMenu.Items.Count; i++)
                 {
                     temp = ((MenuItem)secondaryWeapon.ContextMenu.Items[i]).Tag as OptimizedItem;
                     if (!gotMeleeSec && temp.IsDualWieldable && (long)temp.WeaponType == 17768479L)
@@ -724,7 +724,7 @@ namespace AOUtils
             StringBuilder sb = new StringBuilder();
             foreach (IconDockPanel icd in grid.Children)
                 if (icd.SelectedItem != null)
-                    sb.AppendFormat("&id{3}-{0}={1}&ql2-{0}={2}", map[icd.Slot], icd.SelectedItem.Id, icd.SelectedItem.Ql, index);
+                    sb.AppendFormat("&id{3}-{0}={1}&ql{3}-{0}={2}", map[icd.Slot], icd.SelectedItem.Id, icd.SelectedItem.Ql, index);
 
             return sb.ToString();
         }
