@@ -23,6 +23,7 @@ namespace AOUtils.Libraries
             string skill = searchCriteria.Skill;
             XmlNodeList itemElements = searchCriteria.Xml.DocumentElement.SelectNodes("item");
             List<OptimizedItem> found = new List<OptimizedItem>();
+            List<int> foundValues = new List<int>();
 
             for (int i = 0; i < itemElements.Count; i++)
             {
@@ -35,9 +36,10 @@ namespace AOUtils.Libraries
                     // Inserts after every item of an equal or higher value, so ties keep the
                     // order of the data.
                     int position = 0;
-                    while (position < found.Count && found[position].GetSkillValues()[skill] >= values[skill])
+                    while (position < found.Count && foundValues[position] >= values[skill])
                         position++;
                     found.Insert(position, item);
+                    foundValues.Insert(position, values[skill]);
                 }
                 OnProgressUpdate(string.Empty, (i + 1) * 100 / itemElements.Count);
             }
