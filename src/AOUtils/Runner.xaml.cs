@@ -477,7 +477,7 @@ namespace AOUtils
             {
                 SelectPlacement(item, grid, currentGridIndex, ++compareGridIndex, maxIndex, currentContextMenuIndex);
             }
-            else if (compareItem.SelectedItem != null && !compareItem.SelectedItem.Name.Equals(item.Name))
+            else if (compareItem.SelectedItem == null || !compareItem.SelectedItem.Name.Equals(item.Name))
             {
                 SelectPlacement(item, grid, currentGridIndex, ++compareGridIndex, maxIndex, currentContextMenuIndex);
             }
