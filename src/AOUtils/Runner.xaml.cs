@@ -103,12 +103,12 @@ namespace AOUtils
                 for (int i = 0; i < primaryWeapon.ContextMenu.Items.Count; i++)
                 {
                     temp = ((MenuItem)primaryWeapon.ContextMenu.Items[i]).Tag as OptimizedItem;
-                    if (!gotMeleePri && temp.IsDualWieldable && (long)temp.WeaponType == 17768479L)
+                    if (!gotMeleePri && temp.IsDualWieldable && temp.WeaponType == WeaponType.Melee)
                     {
                         meleePrimary = temp;
                         gotMeleePri = true;
                     }
-                    if (!gotRangedPri && temp.IsDualWieldable && (long)temp.WeaponType == 27511991885376L)
+                    if (!gotRangedPri && temp.IsDualWieldable && temp.WeaponType == WeaponType.Ranged)
                     {
                         rangedPrimary = temp;
                         gotRangedPri = true;
@@ -127,12 +127,12 @@ namespace AOUtils
                 for (int i = 0; i < secondaryWeapon.ContextMenu.Items.Count; i++)
                 {
                     temp = ((MenuItem)secondaryWeapon.ContextMenu.Items[i]).Tag as OptimizedItem;
-                    if (!gotMeleeSec && temp.IsDualWieldable && (long)temp.WeaponType == 17768479L)
+                    if (!gotMeleeSec && temp.IsDualWieldable && temp.WeaponType == WeaponType.Melee)
                     {
                         meleeSecondary = temp;
                         gotMeleeSec = true;
                     }
-                    if (!gotRangedSec && temp.IsDualWieldable && (long)temp.WeaponType == 27511991885376L)
+                    if (!gotRangedSec && temp.IsDualWieldable && temp.WeaponType == WeaponType.Ranged)
                     {
                         rangedSecondary = temp;
                         gotRangedSec = true;
