@@ -621,7 +621,7 @@ namespace AOUtils
         /// <summary>
         /// Clears the grids and output without changing the search inputs.
         /// </summary>
-        private void button2_Click(object sender, RoutedEventArgs e)
+        private void clearButton_Click(object sender, RoutedEventArgs e)
         {
             ClearForm();
         }
