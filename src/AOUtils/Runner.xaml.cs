@@ -207,7 +207,6 @@ namespace AOUtils
             {
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new OptimizeWeaponSelectionHandler(OptimizeWeaponSelection));
             }
-            return;
         }
 
         /// <summary>
@@ -412,8 +411,7 @@ namespace AOUtils
                 return;
             }
             EnableControls(false);
-            SearchCriteria criteria;
-            criteria = new SearchCriteria();
+            SearchCriteria criteria = new SearchCriteria();
 
             // The combo boxes start at index 0, so these casts always see a value. The checkbox is
             // two-state, so IsChecked is never null here.
